@@ -1,0 +1,10 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace PS_SDK_Net;
+
+/// <summary>
+/// The SDK keeps the version string; the caller does not free it.
+/// </summary>
+[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+internal delegate int PSGetSDKVersion_Type(ref IntPtr outVersion);

@@ -1,0 +1,10 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace PS_SDK_Net;
+
+/// <summary>
+/// Returns an int result code comparable to PSResult.
+/// </summary>
+[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+internal delegate int PSPerformOnlineActivation_Type(IntPtr inSerial);
