@@ -30,7 +30,7 @@ typedef struct {
     unsigned char *frame;
 } Camera;
 typedef struct { Camera *cam; } Session;
-typedef struct Sub { int kind; void *owner, *cb, *ctx; struct Sub *next; } Sub;
+typedef struct Sub { int kind, serial; void *owner, *cb, *ctx; struct Sub *next; } Sub;
 typedef struct { Camera *cam; int kind; FileInfo file; char path[4096]; void *cb, *ctx; } Job;
 
 /* Properties in the order of Camera.val: shooting mode, image size, ISO speed, battery level. */
@@ -45,7 +45,7 @@ enum { MAX_ZOOM = 10, MAX_FOCUS = 100, MAX_CAMERAS = 32 };
 
 static pthread_mutex_t mu = PTHREAD_RECURSIVE_MUTEX_INITIALIZER_NP;
 static Camera cams[MAX_CAMERAS];
-static int camCount;
+static int camCount, subCount;
 static Sub *subs;
 static char16_t appId[256];
 
@@ -148,7 +148,7 @@ static void unsubscribe(void *p) {
 static void *subscribe(int kind, void *owner, void *cb, void *ctx) {
     LOCK;
     Sub *s = sdk_alloc(sizeof *s, unsubscribe);
-    *s = (Sub){ kind, owner, cb, ctx, subs };
+    *s = (Sub){ kind, ++subCount, owner, cb, ctx, subs };
     subs = s;
     return s;
 }
@@ -194,29 +194,27 @@ int PSGetSDKVersion(const char16_t **outVersion) {
 
 void *PSGetCameraManager(void) { return sdk_alloc(1, NULL); }
 
-/* Reports the cameras to one new subscriber a moment later, as a real SDK finds them. */
-static void *report_cameras(void *sub) {
+/* Reports the cameras to one new subscriber a moment later, as a real SDK finds them. The
+ * subscriber is found by its serial, since a freed one's address may be reused. */
+static void *report_cameras(void *serial) {
     usleep(200000);
     LOCK;
     for (Sub *s = subs; s; s = s->next)
-        if (s == sub)
+        if (s->serial == (intptr_t)serial)
             for (int i = 0; i < camCount; i++)
                 if ((s->kind == E_LIST && !cams[i].code && cams[i].powered) || (s->kind == E_INIT_ERROR && cams[i].code))
                     call(s, i);
     return NULL;
 }
 
-void *PSCameraListChangedSubscribe(void *manager, void *cb, void *ctx) {
-    void *s = subscribe(E_LIST, manager, cb, ctx);
-    spawn(report_cameras, s);
+static void *subscribe_and_report(int kind, void *manager, void *cb, void *ctx) {
+    Sub *s = subscribe(kind, manager, cb, ctx);
+    spawn(report_cameras, (void *)(intptr_t)s->serial);
     return s;
 }
 
-void *PSCameraInitializationErrorSubscribe(void *manager, void *cb, void *ctx) {
-    void *s = subscribe(E_INIT_ERROR, manager, cb, ctx);
-    spawn(report_cameras, s);
-    return s;
-}
+void *PSCameraListChangedSubscribe(void *manager, void *cb, void *ctx) { return subscribe_and_report(E_LIST, manager, cb, ctx); }
+void *PSCameraInitializationErrorSubscribe(void *manager, void *cb, void *ctx) { return subscribe_and_report(E_INIT_ERROR, manager, cb, ctx); }
 
 int PSGetCameraList(void *manager, CameraInfo **outInfos, int *outCount) {
     LOCK;
