@@ -107,6 +107,10 @@ namespace PS_SDK_Net
 
         private Lib(string configPath)
         {
+            // No finalizer runs for an instance whose load or initialisation throws; it is
+            // registered again once PSInitializeSDK has succeeded.
+            GC.SuppressFinalize(this);
+
             // Pointer size picks the DLL that matches the process bitness, since a 32-bit process
             // cannot load a 64-bit DLL and the reverse also fails.
             bool is64bits = IntPtr.Size == 8;
@@ -202,6 +206,7 @@ namespace PS_SDK_Net
                     Marshal.FreeHGlobal(mem);
                 }
             }
+            GC.ReRegisterForFinalize(this);
         }
 
         /// <summary>

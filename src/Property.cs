@@ -124,6 +124,11 @@ namespace PS_SDK_Net
             return this.session.Handle == p.session.Handle && this.Prop == p.Prop;
         }
 
+        public override int GetHashCode()
+        {
+            return HashCode.Combine(session.Handle, Prop);
+        }
+
         #endregion
     }
 }

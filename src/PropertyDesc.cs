@@ -50,6 +50,11 @@ namespace PS_SDK_Net
             ProperyValue a = (ProperyValue)obj;
             return this.prop == a.prop && this.PSValue == a.PSValue;
         }
+
+        public override int GetHashCode()
+        {
+            return HashCode.Combine(prop, PSValue);
+        }
     }
 
     /// <summary>

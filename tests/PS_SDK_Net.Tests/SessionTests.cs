@@ -49,6 +49,8 @@ public class SessionTests : IDisposable
         size.Value = small;
         Assert.Equal(small, size.Value);
         Assert.Equal(size, changed);
+        Assert.Contains(changed, session.Properties.ToHashSet());
+        Assert.Equal(3, size.AvailableValues.Concat(size.AvailableValues).Distinct().Count());
         Assert.Equal(PSResult.PS_UNSUPPORTED_PROPERTY_VALUE, Fails(() => size.PSValue = 99));
         Property battery = session.Properties.Single(p => p.Prop == PSProp.PS_BatteryLevel);
         Assert.False(battery.isRW);
