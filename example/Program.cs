@@ -25,7 +25,7 @@ try
     foreach (Property property in session.Properties)
         Console.WriteLine($"  {property.Name} = {property.Value} (available: {string.Join(", ", property.AvailableValues)})");
     PSFileInfo shot = session.Shoot();
-    string path = Path.GetFullPath(Path.Combine(Directory.CreateDirectory(args[0]).FullName, shot.name + ".pgm"));
+    string path = Path.Combine(Directory.CreateDirectory(args[0]).FullName, shot.name + ".pgm");
     session.DownloadFileTo(shot, path);
     Console.WriteLine($"shot {shot.name}, {shot.size} bytes, written to {path}");
     Console.WriteLine($"files on the camera: {string.Join(", ", session.FileList.Select(f => f.name))}");
