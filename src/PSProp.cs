@@ -30,5 +30,5 @@ public enum PSProp
   PS_Blue = 21,
   PS_SkinTone = 22,
   PS_FlashPower = 23,
-  PS_ManualFocusMode = 24, // 0x00000018
+  PS_ManualFocusMode = 24,
 }
