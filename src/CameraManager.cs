@@ -104,8 +104,7 @@ namespace PS_SDK_Net
             {
                 IntPtr ver = IntPtr.Zero;
                 Lib.GetInstance().PSGetSDKVersion(ref ver);
-                string res = Marshal.PtrToStringUni(ver);
-                return res;
+                return Marshal.PtrToStringUni(ver);
             }
         }
 

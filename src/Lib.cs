@@ -9,7 +9,7 @@ namespace PS_SDK_Net
     /// </summary>
     internal sealed class Lib : IDisposable
     {
-        private static object syncRoot = new System.Object();
+        private static object syncRoot = new object();
         /// <summary>
         /// volatile so the double-checked lock in GetInstance cannot publish a partly constructed
         /// instance to another thread.
