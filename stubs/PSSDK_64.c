@@ -194,6 +194,9 @@ int PSGetSDKVersion(const char16_t **outVersion) {
 
 void *PSGetCameraManager(void) { return sdk_alloc(1, NULL); }
 
+/* A camera that initialised and is powered: listed, and one that a session can open. */
+static int is_up(const Camera *c) { return !c->code && c->powered; }
+
 /* Reports the cameras to one new subscriber a moment later, as a real SDK finds them. The
  * subscriber is found by its serial, since a freed one's address may be reused. */
 static void *report_cameras(void *serial) {
@@ -202,7 +205,7 @@ static void *report_cameras(void *serial) {
     for (Sub *s = subs; s; s = s->next)
         if (s->serial == (intptr_t)serial)
             for (int i = 0; i < camCount; i++)
-                if ((s->kind == E_LIST && !cams[i].code && cams[i].powered) || (s->kind == E_INIT_ERROR && cams[i].code))
+                if ((s->kind == E_LIST && is_up(&cams[i])) || (s->kind == E_INIT_ERROR && cams[i].code))
                     call(s, i);
     return NULL;
 }
@@ -222,7 +225,7 @@ int PSGetCameraList(void *manager, CameraInfo **outInfos, int *outCount) {
     *outInfos = sdk_alloc(camCount * sizeof(CameraInfo) + 1, NULL);
     *outCount = 0;
     for (int i = 0; i < camCount; i++)
-        if (!cams[i].code && cams[i].powered) fill_info(&cams[i], &(*outInfos)[(*outCount)++]);
+        if (is_up(&cams[i])) fill_info(&cams[i], &(*outInfos)[(*outCount)++]);
     return PS_OK;
 }
 
@@ -237,7 +240,7 @@ int PSOpenSession(void *manager, int cameraId, void **outSession) {
     (void)manager;
     for (int i = 0; i < camCount; i++) {
         Camera *c = &cams[i];
-        if (c->id != cameraId || c->code || !c->powered) continue;
+        if (c->id != cameraId || !is_up(c)) continue;
         if (c->session) return PS_SESSION_ALREADY_OPENED;
         Session *s = sdk_alloc(sizeof *s, close_session);
         s->cam = c;
